@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using System.IO;
+
+namespace DALLAVIO
+{
+    /// <summary>
+    /// Settings shared by the whole tool, keyed by name. Defaults are set first, so every known key
+    /// has a value even without an ini file.
+    /// </summary>
+    class Config
+    {
+        public static Dictionary<string, string> cfgs;
+        static Config()
+        {
+            cfgs = new Dictionary<string, string>();
+            // Stored as text; readers parse it themselves.
+            cfgs.Add("I2C_ADDR", "0XA0");
+            cfgs.Add("UPGRADE_BIN_FILE", "D:\\");
+            cfgs.Add("NEW_DEBUG_MODE", "1");
+            cfgs.Add("HIGH_IIC_SPEED", "0");
+            // Text after '#' is stripped when the file is loaded, but the comment stays part of
+            // the default value and is written out with it.
+            cfgs.Add("UPGRADE_FW", "0 #0:none 1:f61 2:aw");
+            // Must run after the defaults are added: only existing keys are updated from the file.
+            LoadIniFile();
+        }
+
+        const string IniName = "DALLAVIO.ini";
+
+        private static void LoadIniFile()
+        {
+            try
+            {
+                // The reader is not closed if a line throws, so an exception other than a missing
+                // file leaves the file open.
+                StreamReader sr = new StreamReader(IniName);
+                while (sr.EndOfStream == false)
+                {
+                    string line = sr.ReadLine();
+                    string strcmt;
+                    //获取注释之前内容
+                    if (line.Contains("#"))
+                    {
+                        // Everything from the first '#' on is dropped, so a value cannot contain
+                        // '#'.
+                        strcmt = line.Substring(0, line.IndexOf("#"));
+                    }
+                    else
+                    {
+                        strcmt = line;
+                    }
+                    if (strcmt.Contains("="))
+                    {
+                        // Splits on the first '='; the value may itself contain '='. All spaces
+                        // are removed, including inner ones: "A B = 1 2" gives key "AB" and value
+                        // "12".
+                        string key = strcmt.Substring(0, strcmt.IndexOf("="));
+                        //去除空格符
+                        string keyvalue = key.Replace(" ", "");
+                        key = strcmt.Substring(strcmt.IndexOf("=") + 1);
+                        //去除空格符
+                        key = key.Replace(" ", "");
+
+                        // Unknown keys are ignored, and a later duplicate line overwrites an
+                        // earlier one.
+                        if (cfgs.ContainsKey(keyvalue))//只更新已知的配置项
+                        {
+                            cfgs[keyvalue] = key;
+                        }
+                    }
+                }
+                sr.Close();
+            }
+            catch (FileNotFoundException)
+            {
+                // Only a missing file writes one; it holds the defaults as they stand.
+                SaveIniFile();
+            }
+
+        }
+
+        private static void SaveIniFile()
+        {
+            StreamWriter sw = new StreamWriter(IniName);
+            // 从一个Dictionary对象内迭代KeyValuePairs
+            foreach (string key in cfgs.Keys)
+            {
+                sw.WriteLine(key + "=" + cfgs[key]);
+            }
+            sw.Close();
+        }
+    }
+
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+namespace DALLAVIO
+{
+    class config
+    {
+        static public Dictionary<string, string> cfgs;
+        const string IniName = "DALLAVIO.ini";
+
+        static config() {
+
+            cfgs = new Dictionary<string, string>();
+            cfgs.Add("I2C_ADDR", "0XA0");
+            cfgs.Add("UPGRADE_BIN_FILE", @"D:\");
+            // Defaults must be in the dictionary before loading, because the file only overwrites
+            // keys that already exist; unknown names in the file are ignored.
+            LoadIniFile();
+        }
+
+        private static void LoadIniFile()
+        {
+            try
+            {
+                StreamReader sRead = new StreamReader(IniName);
+
+                while (!sRead.EndOfStream)
+                {
+                    string strReadLine = sRead.ReadLine();
+                
+                    if (strReadLine.Contains("="))
+                    {
+                        string strLeft = strReadLine.Substring(0, strReadLine.IndexOf("="));
+                        string strName = strLeft.Replace(" ", ""); //NAME
+                        // Text after the first "=" is the value; further "=" signs stay in it.
+                        strLeft = strReadLine.Substring(strReadLine.IndexOf("=") + 1);
+                        // All spaces are stripped from the value too, so a folder path containing
+                        // spaces loses them.
+                        string strValue = strLeft.Replace(" ", "");
+                        if (cfgs.ContainsKey(strName))
+                        {
+                            cfgs[strName] = strValue;
+                        }
+                    }
+                }
+                sRead.Close();
+            }
+            catch (FileNotFoundException ex)
+            {
+                // Writes the current defaults, one KEY=VALUE line each, in the relative path.
+                SaveIniFile();
+            }
+            
+        }
+
+        private static void SaveIniFile()
+        {
+            StreamWriter sWrite = new StreamWriter(IniName);
+         
+            foreach(string key in cfgs.Keys)
+            {
+                sWrite.WriteLine(key + "=" + cfgs[key]);
+            }
+        
+            sWrite.Close();
+
+        }
+
+
+    }
+}
