@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 
 namespace DALLAVIO.Tests
 {
@@ -34,6 +35,47 @@ namespace DALLAVIO.Tests
                 File.WriteAllLines("DALLAVIO.ini", ini);
             }
             Rerun(typeof(Config));
+        }
+    
+        static string log;
+
+        /// <summary>
+        /// Writes the adapter stand-in's device file in the current folder, points the stand-in at
+        /// it and opens the adapter as the program does; the last transfer is marked as just done,
+        /// so no wake-up read comes next.
+        /// </summary>
+        public static int Device(params string[] lines)
+        {
+            File.WriteAllLines("adapter.dev", lines);
+            Environment.SetEnvironmentVariable("USBIOX_DEVICE", Path.GetFullPath("adapter.dev"));
+            log = Path.GetFullPath("bus.log");
+            Environment.SetEnvironmentVariable("USBIOX_LOG", log);
+            int ret = Iic.Open_init();
+            Iic.Wake_up_iic_set(true);
+            Idle(0);
+            return ret;
+        }
+
+        /// <summary>
+        /// Sets the time of the last transfer to ms before now.
+        /// </summary>
+        public static void Idle(int ms)
+        {
+            typeof(Iic).GetField("time_mark", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Environment.TickCount - ms);
+        }
+
+        /// <summary>
+        /// The bus lines logged since the last call.
+        /// </summary>
+        public static string[] Bus()
+        {
+            if (!File.Exists(log))
+            {
+                return new string[0];
+            }
+            string[] lines = File.ReadAllLines(log);
+            File.Delete(log);
+            return lines;
         }
     }
 }
