@@ -10,6 +10,7 @@
  *
  * Device file (hex, '#' starts a comment; dev lines before the device's registers):
  *   dev 58 2 2          device 58: 2-byte register addresses, 2-byte registers (default 1 1)
+ *   dev A0 1 100        device A0: each register a block of 0x100 bytes
  *   A0 1C E8 03         device A0, registers from 1C on hold E8 03
  *   spi 00 01 02        SPI reply bytes
  */
@@ -136,9 +137,9 @@ static int load(const char *name)
         }
         else if (strcmp(tok, "dev") == 0)
         {
-            struct device *d = &devices[strtoul(strtok(NULL, " \t\r\n"), NULL, 16)];
-            d->addr_len = atoi(strtok(NULL, " \t\r\n"));
-            d->reg_len = atoi(strtok(NULL, " \t\r\n"));
+            struct device *d = &devices[(unsigned char)strtoul(strtok(NULL, " \t\r\n"), NULL, 16)];
+            d->addr_len = (int)strtoul(strtok(NULL, " \t\r\n"), NULL, 16);
+            d->reg_len = (int)strtoul(strtok(NULL, " \t\r\n"), NULL, 16);
         }
         else
         {

@@ -37,6 +37,17 @@ namespace DALLAVIO.Tests
             Rerun(typeof(Config));
         }
     
+        /// <summary>
+        /// Opens the adapter as a fresh start of the program does: in a new application domain,
+        /// where Iic reads the settings anew.
+        /// </summary>
+        public static void OpenFresh()
+        {
+            AppDomain domain = AppDomain.CreateDomain("fresh", null, AppDomain.CurrentDomain.SetupInformation);
+            domain.DoCallBack(() => { Iic.Open_init(); });
+            AppDomain.Unload(domain);
+        }
+
         static string log;
 
         /// <summary>
@@ -45,6 +56,11 @@ namespace DALLAVIO.Tests
         /// so no wake-up read comes next.
         /// </summary>
         public static int Device(params string[] lines)
+        {
+            return Device((System.Collections.Generic.IEnumerable<string>)lines);
+        }
+
+        public static int Device(System.Collections.Generic.IEnumerable<string> lines)
         {
             File.WriteAllLines("adapter.dev", lines);
             Environment.SetEnvironmentVariable("USBIOX_DEVICE", Path.GetFullPath("adapter.dev"));
@@ -76,6 +92,14 @@ namespace DALLAVIO.Tests
             string[] lines = File.ReadAllLines(log);
             File.Delete(log);
             return lines;
+        }
+    
+        /// <summary>
+        /// An IO line of the bus log as "io{line}={level}"; other lines pass unchanged.
+        /// </summary>
+        public static string Pin(string bus, int line)
+        {
+            return bus.StartsWith("io 3F ") ? "io" + line + "=" + ((Convert.ToInt32(bus.Substring(6), 16) >> line) & 1) : bus;
         }
     }
 }

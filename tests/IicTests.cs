@@ -8,7 +8,6 @@ namespace DALLAVIO.Tests
         public IicTests()
         {
             Bench.Settings(null);
-            Bench.Rerun(typeof(Iic));
         }
 
         [Fact]
@@ -74,12 +73,12 @@ namespace DALLAVIO.Tests
         public void StreamModeFollowsHighSpeedSetting()
         {
             Bench.Settings("HIGH_IIC_SPEED=2");
-            Bench.Rerun(typeof(Iic));
             Bench.Device();
+            Bench.Bus();
+            Bench.OpenFresh();
             Assert.Equal(new[] { "open 0", "notify 0", "stream 1" }, Bench.Bus());
 
             Bench.Settings(null);
-            Bench.Rerun(typeof(Iic));
             Bench.Device();
             Bench.Bus();
             Iic.IIC_Enter_High_Speed();

@@ -39,11 +39,6 @@ namespace DALLAVIO.Tests
             Assert.Contains("HIGH_IIC_SPEED=0", File.ReadAllLines("DALLAVIO.ini"));
         }
 
-        static string Line(string bus, int line)
-        {
-            return bus.StartsWith("io 3F ") ? "io" + line + "=" + ((Convert.ToInt32(bus.Substring(6), 16) >> line) & 1) : bus;
-        }
-
         [Fact]
         public void FormSpiReadsIdAndTogglesPower()
         {
@@ -58,7 +53,7 @@ namespace DALLAVIO.Tests
                 Assert.Equal("spi_wr: 252" + nl + "spi_rd: 2 17" + nl + "spi_wr: 28" + nl + "spi_rd: 0 1" + nl, form.Controls["textBox1"].Text);
                 Assert.Equal(new[] {
                     "io2=0", "spi FC : 00", "spi 00 00 : 02 11", "io2=1",
-                    "io2=0", "spi 1C : 00", "spi 00 00 : 00 01", "io2=1" }, Bench.Bus().Select(l => Line(l, 2)));
+                    "io2=0", "spi 1C : 00", "spi 00 00 : 00 01", "io2=1" }, Bench.Bus().Select(l => Bench.Pin(l, 2)));
 
                 Button power = (Button)form.Controls["button_spi_on_off"];
                 power.PerformClick();

@@ -177,10 +177,13 @@ namespace DALLAVIO
             }
             // The byte count is len * 2; the register address is passed as the 16-bit value
             // unchanged.
+            // Sent to the AD7147 at IIC_ADDR, then Iic is pointed back at the controller.
+            Iic.dev_addr = IIC_ADDR;
             r = Iic.Wr(
                 regs, 
                 len * 2,
                 buffer );
+            Iic.dev_addr = Iic.dev_addr_backup;
             return r;
         }
 
@@ -194,10 +197,12 @@ namespace DALLAVIO
             // Fixed 256-byte buffer, so a single read holds at most 128 registers; a larger len
             // overruns it while unpacking.
             byte[] buffer = new byte[ 256 ];
+            Iic.dev_addr = IIC_ADDR;
             r = Iic.Rd(
                 regs,
                 len * 2,
                 buffer );
+            Iic.dev_addr = Iic.dev_addr_backup;
             for ( i = 0 ; i < len ; i ++ )
             {
                 // Reassembled high byte first, mirroring Wr_reg: bytes 0x26, 0x26 give 0x2626.

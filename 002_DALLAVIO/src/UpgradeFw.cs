@@ -30,16 +30,16 @@ namespace DALLAVIO
             if (EmErrType.work_ok != ret)
                 return ret;
 
-            UsbI2cAdapter.wake_up_iic_set(false);
+            Iic.Wake_up_iic_set(false);
             VbatPowerOff(200);
-            MiscHelpers.delay_ms(50);
+            misc.delay_ms(50);
             EreaseChipCmd();
-            MiscHelpers.delay_ms(2000);
+            misc.delay_ms(2000);
             WriteFw();
-            MiscHelpers.delay_ms(200);
+            misc.delay_ms(200);
             ret = ReadFw();
             VbatPowerOff(200);
-            UsbI2cAdapter.wake_up_iic_set(true);
+            Iic.Wake_up_iic_set(true);
 
             return ret;
         }
@@ -93,20 +93,20 @@ namespace DALLAVIO
         static void VbatPowerOff(int ms)
         {
             IoFunc.Io_set((byte)IoFunc.Io.VBAT, 0x01);
-            MiscHelpers.delay_ms(ms);
+            misc.delay_ms(ms);
             IoFunc.Io_set((byte)IoFunc.Io.VBAT, 0x00);
         }
         static void DirectReadCmd()
         {
             byte[] cmd = { 0x7C, 0xA7, 0x0, 0x00, 0x59 };
-            UsbI2cAdapter.WriteRegister(0xF1, 5, cmd);
-            MiscHelpers.delay_ms(10);
+            Iic.Wr(0xF1, 5, cmd);
+            misc.delay_ms(10);
         }
         static void EreaseChipCmd()
         {
             byte[] cmd = { 0x00, 0xAA, 0x55, 0xA5, 0x5A }; //此处写0x00起始地址无效
-            UsbI2cAdapter.WriteRegister(0x00, 5, cmd);
-            MiscHelpers.delay_ms(10);
+            Iic.Wr(0x00, 5, cmd);
+            misc.delay_ms(10);
         }
 
         static byte[] ReadPage(byte[] pg)   //封装iic读取方式
@@ -114,10 +114,10 @@ namespace DALLAVIO
             byte[] ret = new byte[ReadBufLen];
             byte[] cmd = new byte[3]; //iic addr + pg addr
 
-            cmd[0] = UsbI2cAdapter.dev_addr;
+            cmd[0] = Iic.dev_addr;
             cmd[1] = pg[0];
             cmd[2] = pg[1];
-            UsbI2cAdapter.WriteThenRead(3, cmd, ReadBufLen, ret);
+            Iic.Rw(3, cmd, ReadBufLen, ret);
             return ret;
         }
         /// <summary>
@@ -131,14 +131,14 @@ namespace DALLAVIO
             byte[] cmd = new byte[WriteBufLen + 3]; //iic addr + 2addr
             while (to_write < FwLen)
             {
-                cmd[0] = UsbI2cAdapter.dev_addr;
+                cmd[0] = Iic.dev_addr;
                 cmd[1] = (byte)(to_write >> 8);
                 cmd[2] = (byte)(to_write & 0xFF);
                 Array.Copy(FwArray, to_write, cmd, 3, WriteBufLen);  //Page write 为128B为单元覆盖
 
-                UsbI2cAdapter.WriteThenRead(WriteBufLen + 3, cmd, 0, cmd);
+                Iic.Rw(WriteBufLen + 3, cmd, 0, cmd);
                 to_write += WriteBufLen;
-                MiscHelpers.delay_ms(30);
+                misc.delay_ms(30);
             }
         }
         /// <summary>
@@ -175,7 +175,7 @@ namespace DALLAVIO
                 }
 
                 to_read += ReadBufLen;
-                MiscHelpers.delay_ms(10);
+                misc.delay_ms(10);
             }
             return EmErrType.work_ok;
         }

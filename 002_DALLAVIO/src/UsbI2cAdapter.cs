@@ -34,7 +34,7 @@ namespace DALLAVIO
         /// </summary>
         static UsbI2cAdapter()
         {
-            string s = config.cfgs["I2C_ADDR"];
+            string s = Config.cfgs["I2C_ADDR"];
             if(s != "0xA0")
             {
                 s = s.Replace("0x", "");
