@@ -36,7 +36,7 @@ namespace DALLAVIO.Tests
             }
             Rerun(typeof(Config));
         }
-    
+
         /// <summary>
         /// Opens the adapter as a fresh start of the program does: in a new application domain,
         /// where Iic reads the settings anew.
@@ -93,7 +93,7 @@ namespace DALLAVIO.Tests
             File.Delete(log);
             return lines;
         }
-    
+
         /// <summary>
         /// An IO line of the bus log as "io{line}={level}"; other lines pass unchanged.
         /// </summary>
