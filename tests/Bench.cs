@@ -57,11 +57,6 @@ namespace DALLAVIO.Tests
         /// </summary>
         public static int Device(params string[] lines)
         {
-            return Device((System.Collections.Generic.IEnumerable<string>)lines);
-        }
-
-        public static int Device(System.Collections.Generic.IEnumerable<string> lines)
-        {
             File.WriteAllLines("adapter.dev", lines);
             Environment.SetEnvironmentVariable("USBIOX_DEVICE", Path.GetFullPath("adapter.dev"));
             log = Path.GetFullPath("bus.log");
