@@ -11,6 +11,7 @@
  * Device file (hex, '#' starts a comment; dev lines before the device's registers):
  *   dev 58 2 2          device 58: 2-byte register addresses, 2-byte registers (default 1 1)
  *   dev A0 1 100        device A0: each register a block of 0x100 bytes
+ *   dev A0 2 1 FF       device A0: bytes not set by the file or a write read FF (default 00)
  *   A0 1C E8 03         device A0, registers from 1C on hold E8 03
  *   spi 00 01 02        SPI reply bytes
  */
@@ -26,6 +27,7 @@ struct device
 {
     int addr_len;            /* register address bytes */
     int reg_len;             /* bytes per register */
+    int blank;               /* what a byte holds before the file or a write sets it */
     unsigned char *mem;      /* NULL until first used */
     unsigned char *preload;  /* 1 where the file set the byte */
     size_t size;
@@ -74,7 +76,8 @@ static struct device *device_of(unsigned char id)
     if (d->mem == NULL)
     {
         d->size = ((size_t)1 << (8 * d->addr_len)) * d->reg_len;
-        d->mem = calloc(d->size, 1);
+        d->mem = malloc(d->size);
+        memset(d->mem, d->blank, d->size);
         d->preload = calloc(d->size, 1);
     }
     return d;
@@ -140,6 +143,8 @@ static int load(const char *name)
             struct device *d = &devices[(unsigned char)strtoul(strtok(NULL, " \t\r\n"), NULL, 16)];
             d->addr_len = (int)strtoul(strtok(NULL, " \t\r\n"), NULL, 16);
             d->reg_len = (int)strtoul(strtok(NULL, " \t\r\n"), NULL, 16);
+            if ((tok = strtok(NULL, " \t\r\n")) != NULL)
+                d->blank = (int)strtoul(tok, NULL, 16);
         }
         else
         {

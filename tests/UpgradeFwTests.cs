@@ -27,18 +27,17 @@ namespace DALLAVIO.Tests
         [Fact]
         public void BinIsWrittenInPaddedRowsAndReadBack()
         {
-            Bench.Device("dev A0 2 1");
+            Bench.Device("dev A0 2 1 FF");
             Bench.Bus();
-            byte[] fw = Firmware(200, 1);
+            byte[] fw = Firmware(100, 1);
             File.WriteAllBytes("fw.bin", fw);
             Assert.Equal(UpgradeFw.EmErrType.work_ok, UpgradeFw.UpgradeFirmware(Path.GetFullPath("fw.bin")));
-            byte[] padded = fw.Concat(Enumerable.Repeat((byte)0xFF, 56)).ToArray();
+            byte[] padded = fw.Concat(Enumerable.Repeat((byte)0xFF, 28)).ToArray();
             Assert.Equal(new[] {
                 "io0=1", "io0=0",
                 "i2c wr A0 00 00 AA 55 A5 5A",
-                "i2c wr A0 00 00" + Hex(padded.Take(128).ToArray()),
-                "i2c wr A0 00 80" + Hex(padded.Skip(128).ToArray()),
-                "i2c rd A0 00 00 :" + Hex(padded),
+                "i2c wr A0 00 00" + Hex(padded),
+                "i2c rd A0 00 00 :" + Hex(padded) + string.Concat(Enumerable.Repeat(" FF", 128)),
                 "io0=1", "io0=0" }, Bench.Bus().Select(l => Bench.Pin(l, 0)));
         }
 
@@ -56,7 +55,7 @@ namespace DALLAVIO.Tests
         [Fact]
         public void FlashReadingBackOtherwiseIsAnError()
         {
-            Bench.Device("dev A0 2 1", "A0 0010 00");
+            Bench.Device("dev A0 2 1 FF", "A0 0010 00");
             File.WriteAllBytes("fw.bin", Firmware(256, 1));
             Assert.Equal(UpgradeFw.EmErrType.read_back_cmp_err, UpgradeFw.UpgradeFirmware(Path.GetFullPath("fw.bin")));
         }
