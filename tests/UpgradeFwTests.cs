@@ -37,7 +37,7 @@ namespace DALLAVIO.Tests
                 "io0=1", "io0=0",
                 "i2c wr A0 00 00 AA 55 A5 5A",
                 "i2c wr A0 00 00" + Hex(padded),
-                "i2c rd A0 00 00 :" + Hex(padded) + string.Concat(Enumerable.Repeat(" FF", 128)),
+                "i2c rd A0 00 00 :" + Hex(padded.Concat(Enumerable.Repeat((byte)0xFF, 128)).ToArray()),
                 "io0=1", "io0=0" }, Bench.Bus().Select(l => Bench.Pin(l, 0)));
         }
 
