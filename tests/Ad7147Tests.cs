@@ -36,13 +36,18 @@ namespace DALLAVIO.Tests
         }
 
         [Fact]
-        public void LowLimitWithoutHighLimitForcesCalibration()
+        public void LowLimitWithoutHighLimitForcesCalibrationUntilTheStatusClears()
         {
             Bench.Device("dev 58 2 2", "58 0008 00 01 00 00", Results);
             Ad7147.ConfigAD7147();
             Bench.Bus();
             Ad7147.ServiceAD7147Isr();
-            Assert.Equal(new[] { "i2c rd 58 00 02 : 32 33", "i2c wr 58 00 02 72 33" }, Bench.Bus());
+            Assert.Equal(new[] { "i2c rd 58 00 08 : 00 01 00 00 00 00", "i2c rd 58 00 02 : 32 33", "i2c wr 58 00 02 72 33" }, Bench.Bus());
+
+            Bench.Device("dev 58 2 2", Results);
+            Bench.Bus();
+            Assert.Equal(Stages, Ad7147.ServiceAD7147Isr());
+            Assert.Equal(new[] { "i2c rd 58 00 08 : 00 00 00 00 00 00", "i2c rd 58 00 0B : 00 64 00 C8 01 2C 01 90 01 F4 02 58 02 BC 03 20" }, Bench.Bus());
         }
 
         [Fact]

@@ -620,6 +620,12 @@ namespace DALLAVIO
         {
             ushort[] responseShort =
                 new ushort[Adc_val.Length];
+            //Read the interrupt status registers for this service.
+            ReadFromAD7147(
+                STAGE_LOW_LIMIT_INT,
+                3,
+                AD7147Registers,
+                STAGE_LOW_LIMIT_INT);
             //Condition for CDC saturation status.
             if ( ( AD7147Registers[
                 STAGE_LOW_LIMIT_INT ] & 0xFFF) != 0 &&
