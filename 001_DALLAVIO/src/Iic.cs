@@ -43,6 +43,11 @@ namespace DALLAVIO
         static bool en_wake_up = true;
         static readonly int iic_mdoe =0;
         public delegate void mPCH341_NOTIFY_ROUTINE(UInt32 iEventStatus);                           //设备插拔事件
+        /// <summary>
+        /// Native code keeps calling the notify delegate after registration, so it is held here
+        /// for the life of the program and never collected.
+        /// </summary>
+        static readonly mPCH341_NOTIFY_ROUTINE notify_routine = NOTIFY_ROUTINE;
 
         static Iic()
         {
@@ -115,9 +120,7 @@ namespace DALLAVIO
             try
             {
                 ret = USBIO_OpenDevice(mIndex);
-                // The delegate is passed straight from a method group; native code keeps calling
-                // it, so it must stay reachable.
-                USBIO_SetDeviceNotify(mIndex, new byte[1], NOTIFY_ROUTINE);//Use to solve no output problem when plug-in/out without APP exit.
+                USBIO_SetDeviceNotify(mIndex, new byte[1], notify_routine);//Use to solve no output problem when plug-in/out without APP exit.
             }
             catch (DllNotFoundException)
             {
