@@ -45,6 +45,10 @@ namespace DALLAVIO.Tests
 
             Controller("A0 F7 01");
             Assert.Equal(new float[2], F61Reg.Read_chip_noise_Result(F61Reg.NOISE_SOURCE.chip_noise));
+
+            Controller();
+            Assert.Empty(F61Reg.Read_Connection_Status());
+            Assert.Equal(new short[9], F61Reg.Read_Offset_Result());
         }
 
         [Fact]

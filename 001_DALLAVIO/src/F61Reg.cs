@@ -69,12 +69,12 @@ namespace DALLAVIO
             Iic.Rd(reg_iready[reg_index], 1, buffer);
 
             short of_times = 0;
-            // Gives up after about of_cnt + 2 reads; on timeout the last ready value, possibly 0,
-            // is still used as the length.
+            // Gives up after about of_cnt + 2 reads; on timeout no reply is read and no data is
+            // returned.
             while ((buffer[0] == ready) || (buffer[0] == 0))
             {
                 Iic.Rd(reg_iready[reg_index], 1, buffer);
-                if (of_times++ > of_cnt) break;
+                if (of_times++ > of_cnt) return new short[0];
                 Thread.Sleep(10);//留10ms给系统运行调试化指令
 
             }
@@ -180,6 +180,9 @@ namespace DALLAVIO
             // Element 0 is the offset threshold; channels follow from 1. If dif has more than
             // CH_NUM + 1 elements, the loop indexes past differce.
             short[] differce = new short[CH_NUM + 1];
+            // No reply gives all zeros, as the noise read does for a short reply.
+            if (dif.Length == 0)
+                return differce;
 
             differce[0] = dif[0];//offset阈值
 
