@@ -141,7 +141,7 @@ namespace DALLAVIO
                 tail = arr.Length + tail;
             }
             // Returns null instead of throwing when the range is empty or out of bounds.
-            if( !( (head >=0 && head <= arr.Length) && (tail > head) ) )
+            if( !( (head >=0 && head <= arr.Length) && (tail > head) && (tail <= arr.Length) ) )
             {
                 return null;
             }
