@@ -68,6 +68,10 @@ namespace DALLAVIO.Tests
             File.WriteAllBytes("fw.txt", new byte[128]);
             Assert.Equal(UpgradeFw.EmErrType.file_formate_err, UpgradeFw.UpgradeFirmware(Path.GetFullPath("fw.txt")));
             Assert.Equal(UpgradeFw.EmErrType.file_open_err, UpgradeFw.UpgradeFirmware(Path.GetFullPath("missing.bin")));
+            File.WriteAllBytes("big.bin", new byte[50000]);
+            Assert.Equal(UpgradeFw.EmErrType.file_formate_err, UpgradeFw.UpgradeFirmware(Path.GetFullPath("big.bin")));
+            File.WriteAllBytes("short.nfw", new byte[100]);
+            Assert.Equal(UpgradeFw.EmErrType.file_formate_err, UpgradeFw.UpgradeFirmware(Path.GetFullPath("short.nfw")));
             Assert.Empty(Bench.Bus());
         }
     }

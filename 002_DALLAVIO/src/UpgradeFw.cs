@@ -66,14 +66,28 @@ namespace DALLAVIO
                 return EmErrType.file_open_err;
             }
 
-            byte[] tmp = r.ReadBytes((int)fStream.Length);
+            byte[] tmp;
+            try
+            {
+                tmp = r.ReadBytes((int)fStream.Length);
+            }
+            finally
+            {
+                r.Close();
+                fStream.Close();
+            }
             if (formate == "nfw")
             {
+                if (tmp.Length < ReadBufLen || tmp.Length - ReadBufLen > FwArray.Length)
+                    return EmErrType.file_formate_err;
                 Array.Copy(tmp, ReadBufLen, FwArray, 0, tmp.Length - ReadBufLen);
                 FwLen = tmp.Length - ReadBufLen;
             }
             else
             {
+                // The firmware padded to whole rows must fit the 50K limit.
+                if (tmp.Length + WriteBufLen - tmp.Length % WriteBufLen > FwArray.Length)
+                    return EmErrType.file_formate_err;
                 Array.Copy(tmp, 0, FwArray, 0, tmp.Length);
                 FwLen = tmp.Length;
                 //检查工作：FW长度为WriteBuflen整数倍。
@@ -84,9 +98,6 @@ namespace DALLAVIO
                 }
                 FwLen += p;
             }
-
-            r.Close();
-            fStream.Close();
 
             return EmErrType.work_ok;
         }
