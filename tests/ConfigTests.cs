@@ -21,18 +21,20 @@ namespace DALLAVIO.Tests
         public void IniUpdatesKnownKeysOnly()
         {
             Bench.Settings(
-                "I2C_ADDR = 0x 5 8   # the controller",
+                "I2C_ADDR = 0x58   # the controller",
                 "# NEW_DEBUG_MODE=0",
                 "UNKNOWN=1",
                 "HIGH_IIC_SPEED=1",
                 "HIGH_IIC_SPEED=2",
-                "UPGRADE_BIN_FILE=a=b",
+                "UPGRADE_BIN_FILE = D:\\fw 1\\a=b.bin ",
                 "UPGRADE_FW");
             Assert.Equal("0x58", Config.cfgs["I2C_ADDR"]);
             Assert.Equal("1", Config.cfgs["NEW_DEBUG_MODE"]);
             Assert.False(Config.cfgs.ContainsKey("UNKNOWN"));
             Assert.Equal("2", Config.cfgs["HIGH_IIC_SPEED"]);
-            Assert.Equal("a=b", Config.cfgs["UPGRADE_BIN_FILE"]);
+            Assert.Equal("D:\\fw 1\\a=b.bin", Config.cfgs["UPGRADE_BIN_FILE"]);
+            Bench.Rerun(typeof(config));
+            Assert.Equal("D:\\fw 1\\a=b.bin", config.cfgs["UPGRADE_BIN_FILE"]);
             Assert.Equal("0 #0:none 1:f61 2:aw", Config.cfgs["UPGRADE_FW"]);
             Assert.Equal(7, File.ReadAllLines("DALLAVIO.ini").Length);
             Bench.Settings(null);

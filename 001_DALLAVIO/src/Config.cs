@@ -52,14 +52,14 @@ namespace DALLAVIO
                     if (strcmt.Contains("="))
                     {
                         // Splits on the first '='; the value may itself contain '='. All spaces
-                        // are removed, including inner ones: "A B = 1 2" gives key "AB" and value
-                        // "12".
+                        // are removed from the key, and those around the value: "A B = 1 2" gives
+                        // key "AB" and value "1 2", so a folder path keeps its inner spaces.
                         string key = strcmt.Substring(0, strcmt.IndexOf("="));
                         //去除空格符
                         string keyvalue = key.Replace(" ", "");
                         key = strcmt.Substring(strcmt.IndexOf("=") + 1);
                         //去除空格符
-                        key = key.Replace(" ", "");
+                        key = key.Trim(' ');
 
                         // Unknown keys are ignored, and a later duplicate line overwrites an
                         // earlier one.

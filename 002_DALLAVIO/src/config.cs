@@ -35,9 +35,9 @@ namespace DALLAVIO
                         string strName = strLeft.Replace(" ", ""); //NAME
                         // Text after the first "=" is the value; further "=" signs stay in it.
                         strLeft = strReadLine.Substring(strReadLine.IndexOf("=") + 1);
-                        // All spaces are stripped from the value too, so a folder path containing
-                        // spaces loses them.
-                        string strValue = strLeft.Replace(" ", "");
+                        // Only the spaces around the value are stripped, so a folder path keeps
+                        // its inner spaces.
+                        string strValue = strLeft.Trim(' ');
                         if (cfgs.ContainsKey(strName))
                         {
                             cfgs[strName] = strValue;
