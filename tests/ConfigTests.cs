@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -6,7 +7,7 @@ namespace DALLAVIO.Tests
     public class ConfigTests
     {
         [Fact]
-        public void MissingIniIsWrittenWithDefaults()
+        public void MissingIniIsWrittenWithDefaultsWhereTheFolderCanBeWritten()
         {
             Bench.Settings(null);
             Assert.Equal(new[] {
@@ -15,6 +16,13 @@ namespace DALLAVIO.Tests
                 "NEW_DEBUG_MODE=1",
                 "HIGH_IIC_SPEED=0",
                 "UPGRADE_FW=0 #0:none 1:f61 2:aw" }, File.ReadAllLines("DALLAVIO.ini"));
+
+            Environment.CurrentDirectory = "/sys";
+            Bench.Rerun(typeof(Config));
+            Bench.Rerun(typeof(config));
+            Assert.Equal("0XA0", Config.cfgs["I2C_ADDR"]);
+            Assert.Equal("0XA0", config.cfgs["I2C_ADDR"]);
+            Bench.Settings(null);
         }
 
         [Fact]

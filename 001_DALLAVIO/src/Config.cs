@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 
@@ -73,8 +74,15 @@ namespace DALLAVIO
             }
             catch (FileNotFoundException)
             {
-                // Only a missing file writes one; it holds the defaults as they stand.
-                SaveIniFile();
+                // Only a missing file writes one; it holds the defaults as they stand. A folder
+                // that can't be written keeps the defaults without a file.
+                try
+                {
+                    SaveIniFile();
+                }
+                catch (UnauthorizedAccessException)
+                {
+                }
             }
 
         }

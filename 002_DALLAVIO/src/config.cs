@@ -48,8 +48,15 @@ namespace DALLAVIO
             }
             catch (FileNotFoundException ex)
             {
-                // Writes the current defaults, one KEY=VALUE line each, in the relative path.
-                SaveIniFile();
+                // Writes the current defaults, one KEY=VALUE line each, in the relative path; a
+                // folder that can't be written keeps the defaults without a file.
+                try
+                {
+                    SaveIniFile();
+                }
+                catch (UnauthorizedAccessException)
+                {
+                }
             }
             
         }
