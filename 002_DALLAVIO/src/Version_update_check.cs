@@ -20,11 +20,13 @@ namespace DALLAVIO
             string strHTML = "";
             try
             {
-                WebClient myWebClient = new WebClient();
-                Stream myStream = myWebClient.OpenRead(url);
-                StreamReader sr = new StreamReader(myStream, System.Text.Encoding.GetEncoding("utf-8"));
-                strHTML = sr.ReadToEnd();
-                myStream.Close();
+                using (WebClient myWebClient = new WebClient())
+                using (Stream myStream = myWebClient.OpenRead(url))
+                using (StreamReader sr = new StreamReader(myStream, System.Text.Encoding.GetEncoding("utf-8")))
+                {
+                    strHTML = sr.ReadToEnd();
+                    myStream.Close();
+                }
             }
             catch (System.Exception)
             {
