@@ -67,6 +67,7 @@ namespace DALLAVIO.Tests
             Bench.Bus();
             File.WriteAllBytes("fw.txt", new byte[128]);
             Assert.Equal(UpgradeFw.EmErrType.file_formate_err, UpgradeFw.UpgradeFirmware(Path.GetFullPath("fw.txt")));
+            Assert.Equal(UpgradeFw.EmErrType.file_formate_err, UpgradeFw.UpgradeFirmware(Path.GetFullPath("fw.hx")));
             Assert.Equal(UpgradeFw.EmErrType.file_open_err, UpgradeFw.UpgradeFirmware(Path.GetFullPath("missing.bin")));
             File.WriteAllBytes("big.bin", new byte[50000]);
             Assert.Equal(UpgradeFw.EmErrType.file_formate_err, UpgradeFw.UpgradeFirmware(Path.GetFullPath("big.bin")));

@@ -45,14 +45,15 @@ namespace DALLAVIO
         }
 
         /// <summary>
-        /// Takes the three characters after the last dot, so a shorter extension throws; an "nfw"
-        /// file has a 256-byte header that is skipped.
+        /// Takes up to three characters after the last dot, so a shorter extension is a format
+        /// error; an "nfw" file has a 256-byte header that is skipped.
         /// </summary>
         static EmErrType LoadFile(string file)
         {
             FileStream fStream;
             BinaryReader r;
-            string formate = file.Substring(file.LastIndexOf('.') + 1, 3);
+            int dot = file.LastIndexOf('.') + 1;
+            string formate = file.Substring(dot, Math.Min(3, file.Length - dot));
             if ((formate != "bin")&&(formate != "nfw"))
                 return EmErrType.file_formate_err;
 
