@@ -25,7 +25,6 @@ namespace DALLAVIO
                 using (StreamReader sr = new StreamReader(myStream, System.Text.Encoding.GetEncoding("utf-8")))
                 {
                     strHTML = sr.ReadToEnd();
-                    myStream.Close();
                 }
             }
             catch (System.Exception)
