@@ -19,9 +19,9 @@ namespace DALLAVIO.Tests
 
             Environment.CurrentDirectory = "/sys";
             Bench.Rerun(typeof(Config));
-            Bench.Rerun(typeof(config));
+            Bench.Rerun(typeof(UpgradeConfig));
             Assert.Equal("0XA0", Config.cfgs["I2C_ADDR"]);
-            Assert.Equal("0XA0", config.cfgs["I2C_ADDR"]);
+            Assert.Equal("0XA0", UpgradeConfig.cfgs["I2C_ADDR"]);
             Bench.Settings(null);
         }
 
@@ -41,8 +41,8 @@ namespace DALLAVIO.Tests
             Assert.False(Config.cfgs.ContainsKey("UNKNOWN"));
             Assert.Equal("2", Config.cfgs["HIGH_IIC_SPEED"]);
             Assert.Equal("D:\\fw 1\\a=b.bin", Config.cfgs["UPGRADE_BIN_FILE"]);
-            Bench.Rerun(typeof(config));
-            Assert.Equal("D:\\fw 1\\a=b.bin", config.cfgs["UPGRADE_BIN_FILE"]);
+            Bench.Rerun(typeof(UpgradeConfig));
+            Assert.Equal("D:\\fw 1\\a=b.bin", UpgradeConfig.cfgs["UPGRADE_BIN_FILE"]);
             Assert.Equal("0 #0:none 1:f61 2:aw", Config.cfgs["UPGRADE_FW"]);
             Assert.Equal(7, File.ReadAllLines("DALLAVIO.ini").Length);
             Bench.Settings(null);

@@ -4,12 +4,12 @@ using System.Linq;
 using System.IO;
 namespace DALLAVIO
 {
-    class config
+    class UpgradeConfig
     {
         static public Dictionary<string, string> cfgs;
         const string IniName = "DALLAVIO.ini";
 
-        static config() {
+        static UpgradeConfig() {
 
             cfgs = new Dictionary<string, string>();
             cfgs.Add("I2C_ADDR", "0XA0");
