@@ -46,7 +46,7 @@ namespace DALLAVIO
         /// poll until the ready register differs from both ready and 0, which is taken as the reply
         /// length.
         /// </summary>
-        public static short[] Debumode(int reg_index, byte mode, byte ready, byte[] val, int of_cnt = 20)
+        public static short[] DebugMode(int reg_index, byte mode, byte ready, byte[] val, int of_cnt = 20)
         {
             byte[] buffer = new byte[255];
 
@@ -163,7 +163,7 @@ namespace DALLAVIO
 
         public static short[] Read_Connection_Status()
         {
-            return Debumode(2, 0xA4, 0, null, 20);
+            return DebugMode(2, 0xA4, 0, null, 20);
 
         }
 
@@ -176,21 +176,21 @@ namespace DALLAVIO
             Iic.Rd(0x1C, 2, buffer);
             int gain = buffer[0] + buffer[1] * 256;
 
-            short[] dif = Debumode(2, 0xA6, 0, null, 20);
+            short[] dif = DebugMode(2, 0xA6, 0, null, 20);
             // Element 0 is the offset threshold; channels follow from 1. If dif has more than
-            // CH_NUM + 1 elements, the loop indexes past differce.
-            short[] differce = new short[CH_NUM + 1];
+            // CH_NUM + 1 elements, the loop indexes past difference.
+            short[] difference = new short[CH_NUM + 1];
             // No reply gives all zeros, as the noise read does for a short reply.
             if (dif.Length == 0)
-                return differce;
+                return difference;
 
-            differce[0] = dif[0];//offset阈值
+            difference[0] = dif[0];//offset阈值
 
             for (int i = 1; i < dif.Length; i++)
             {
-                differce[i] = (short)(gain * dif[i] / 1000);
+                difference[i] = (short)(gain * dif[i] / 1000);
             }
-            return differce;
+            return difference;
         }
 
         public enum NOISE_SOURCE {
@@ -209,9 +209,9 @@ namespace DALLAVIO
 
             short[] data;
             if (source == NOISE_SOURCE.chip_noise)
-                data = Debumode(2, 0xA7, 2, new byte[2] {0xFF, 0}, 400);
+                data = DebugMode(2, 0xA7, 2, new byte[2] {0xFF, 0}, 400);
             else
-                data = Debumode(2, 0xA8, 2, new byte[2] {0xFF, 0}, 400);
+                data = DebugMode(2, 0xA8, 2, new byte[2] {0xFF, 0}, 400);
 
             // Short replies return two zeros, not the numch * 2 + 1 layout.
             if (data.Length < 2)

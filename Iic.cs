@@ -41,7 +41,7 @@ namespace DALLAVIO
         static readonly byte[] w_buf = new byte[256];
         static int time_mark = 0;
         static bool en_wake_up = true;
-        static readonly int iic_mdoe =0;
+        static readonly int iic_mode =0;
         public delegate void mPCH341_NOTIFY_ROUTINE(UInt32 iEventStatus);                           //设备插拔事件
         /// <summary>
         /// Native code keeps calling the notify delegate after registration, so it is held here
@@ -66,7 +66,7 @@ namespace DALLAVIO
             // Any value other than "0" selects stream mode 1 (high speed).
             if (cfg_value != "0")
             {
-                iic_mdoe = 1;
+                iic_mode = 1;
             }
         }
         static int PackIic(int w_len, byte[] w_buf, int r_len, byte[] r_buf)
@@ -103,7 +103,7 @@ namespace DALLAVIO
 
         public static void Iic_Return_Init_Speed()
         {
-            USBIO_SetStream(mIndex, iic_mdoe);
+            USBIO_SetStream(mIndex, iic_mode);
         }
         public static void NOTIFY_ROUTINE(UInt32 iEventStatus)
         {
@@ -111,7 +111,7 @@ namespace DALLAVIO
             {
                 // The stream speed is lost on replug, so it is restored when the adapter arrives
                 // again.
-                USBIO_SetStream(mIndex, iic_mdoe);
+                USBIO_SetStream(mIndex, iic_mode);
             }
         }
         public static int Open_init()
@@ -132,7 +132,7 @@ namespace DALLAVIO
             if (ret >= 0)
             {
                 m_open = 1;
-                USBIO_SetStream(mIndex, iic_mdoe);                          //iic speed: normal(0xC2) high(0xC3)
+                USBIO_SetStream(mIndex, iic_mode);                          //iic speed: normal(0xC2) high(0xC3)
             }
             else
             {

@@ -33,7 +33,7 @@ namespace DALLAVIO
             Iic.Wake_up_iic_set(false);
             VbatPowerOff(200);
             misc.delay_ms(50);
-            EreaseChipCmd();
+            EraseChipCmd();
             misc.delay_ms(2000);
             WriteFw();
             misc.delay_ms(200);
@@ -53,8 +53,8 @@ namespace DALLAVIO
             FileStream fStream;
             BinaryReader r;
             int dot = file.LastIndexOf('.') + 1;
-            string formate = file.Substring(dot, Math.Min(3, file.Length - dot));
-            if ((formate != "bin")&&(formate != "nfw"))
+            string format = file.Substring(dot, Math.Min(3, file.Length - dot));
+            if ((format != "bin")&&(format != "nfw"))
                 return EmErrType.file_formate_err;
 
             try
@@ -77,7 +77,7 @@ namespace DALLAVIO
                 r.Close();
                 fStream.Close();
             }
-            if (formate == "nfw")
+            if (format == "nfw")
             {
                 if (tmp.Length < ReadBufLen || tmp.Length - ReadBufLen > FwArray.Length)
                     return EmErrType.file_formate_err;
@@ -114,7 +114,7 @@ namespace DALLAVIO
             Iic.Wr(0xF1, 5, cmd);
             misc.delay_ms(10);
         }
-        static void EreaseChipCmd()
+        static void EraseChipCmd()
         {
             byte[] cmd = { 0x00, 0xAA, 0x55, 0xA5, 0x5A }; //此处写0x00起始地址无效
             Iic.Wr(0x00, 5, cmd);

@@ -15,7 +15,7 @@ namespace DALLAVIO
         /// </summary>
         /// <param name="url"></param>
         /// <returns></returns>
-        static string GetWebClient(string url)
+        static string GetWebPage(string url)
         {
             string strHTML = "";
             try
@@ -37,7 +37,7 @@ namespace DALLAVIO
         /// </summary>
         /// <param name="strHtml"></param>
         /// <returns></returns>
-        static string StripHT(string strHtml)
+        static string StripHtml(string strHtml)
         {
             Regex regex = new Regex("<.+?>", RegexOptions.IgnoreCase);
             string strOutput = regex.Replace(strHtml, "");
@@ -47,21 +47,21 @@ namespace DALLAVIO
             return strOutput;
         }
         /// <summary>
-        /// Fetches the page with a 30 s limit; if it times out, tst1 stays null and null is
+        /// Fetches the page with a 30 s limit; if it times out, page stays null and null is
         /// returned.
         /// </summary>
         public static string get_newest_version(string key = "copy_bin_v", string url = "https://github.com/sample-owner/VALDATEC_TOOLS")
         {
-            string tst1 = null;
-            // tst1 is written from the task; after a timeout the task can still finish later and
+            string page = null;
+            // page is written from the task; after a timeout the task can still finish later and
             // assign it.
-            Task.Factory.StartNew(() => { tst1 = GetWebClient(url);}).Wait(30*1000);
-            if (String.IsNullOrEmpty(tst1))
+            Task.Factory.StartNew(() => { page = GetWebPage(url);}).Wait(30*1000);
+            if (String.IsNullOrEmpty(page))
                 return null;
-            string temp = StripHT(tst1);
+            string text = StripHtml(page);
             // Only tags and &nbsp; are removed, so other HTML entities stay in the text and a
             // matching line may include surrounding spaces.
-            string[] git_infos = temp.Split('\n');            //按行拆分
+            string[] git_infos = text.Split('\n');            //按行拆分
             string[] none_empty = git_infos.Where(s => !String.IsNullOrEmpty(s) && !String.IsNullOrWhiteSpace(s)).ToArray();         //过滤掉空字符
             string[] v_str = none_empty.Where(s => s.Contains(key)).ToArray();   //通过关键字名，获取相应
             if (v_str.Length == 0)
