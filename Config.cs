@@ -38,35 +38,35 @@ namespace DALLAVIO
                 while (sr.EndOfStream == false)
                 {
                     string line = sr.ReadLine();
-                    string strcmt;
+                    string uncommented;
                     //获取注释之前内容
                     if (line.Contains("#"))
                     {
                         // Everything from the first '#' on is dropped, so a value cannot contain
                         // '#'.
-                        strcmt = line.Substring(0, line.IndexOf("#"));
+                        uncommented = line.Substring(0, line.IndexOf("#"));
                     }
                     else
                     {
-                        strcmt = line;
+                        uncommented = line;
                     }
-                    if (strcmt.Contains("="))
+                    if (uncommented.Contains("="))
                     {
                         // Splits on the first '='; the value may itself contain '='. All spaces
                         // are removed from the key, and those around the value: "A B = 1 2" gives
                         // key "AB" and value "1 2", so a folder path keeps its inner spaces.
-                        string key = strcmt.Substring(0, strcmt.IndexOf("="));
+                        string key = uncommented.Substring(0, uncommented.IndexOf("="));
                         //去除空格符
-                        string keyvalue = key.Replace(" ", "");
-                        key = strcmt.Substring(strcmt.IndexOf("=") + 1);
+                        key = key.Replace(" ", "");
+                        string value = uncommented.Substring(uncommented.IndexOf("=") + 1);
                         //去除空格符
-                        key = key.Trim(' ');
+                        value = value.Trim(' ');
 
                         // Unknown keys are ignored, and a later duplicate line overwrites an
                         // earlier one.
-                        if (cfgs.ContainsKey(keyvalue))//只更新已知的配置项
+                        if (cfgs.ContainsKey(key))//只更新已知的配置项
                         {
-                            cfgs[keyvalue] = key;
+                            cfgs[key] = value;
                         }
                     }
                 }

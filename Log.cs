@@ -18,17 +18,17 @@ namespace DALLAVIO
             {
                 Directory.CreateDirectory("data");
             }
-            string file_initiate = "data\\";
+            string file_path = "data\\";
             if (FileName != "empty")
             {
-                file_initiate += FileName;
+                file_path += FileName;
             }
             else
             {
-                file_initiate += DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".txt";
+                file_path += DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".txt";
             }
             // Opens in append mode, so an existing file is extended, not overwritten.
-            fw = new StreamWriter(file_initiate, true);
+            fw = new StreamWriter(file_path, true);
         }
         public Log(string FileName = "empty")
         {

@@ -34,10 +34,10 @@ namespace DALLAVIO
                         string strLeft = strReadLine.Substring(0, strReadLine.IndexOf("="));
                         string strName = strLeft.Replace(" ", ""); //NAME
                         // Text after the first "=" is the value; further "=" signs stay in it.
-                        strLeft = strReadLine.Substring(strReadLine.IndexOf("=") + 1);
+                        string strRight = strReadLine.Substring(strReadLine.IndexOf("=") + 1);
                         // Only the spaces around the value are stripped, so a folder path keeps
                         // its inner spaces.
-                        string strValue = strLeft.Trim(' ');
+                        string strValue = strRight.Trim(' ');
                         if (cfgs.ContainsKey(strName))
                         {
                             cfgs[strName] = strValue;
@@ -46,7 +46,7 @@ namespace DALLAVIO
                 }
                 sRead.Close();
             }
-            catch (FileNotFoundException ex)
+            catch (FileNotFoundException)
             {
                 // Writes the current defaults, one KEY=VALUE line each, in the relative path; a
                 // folder that can't be written keeps the defaults without a file.
