@@ -241,7 +241,7 @@ namespace DALLAVIO
                 OffsetInBuffer,
                 pb,
                 0,
-                (int)NumberOfRegisters);
+                NumberOfRegisters);
             Wr_reg(
                 RegisterAddress,
                 NumberOfRegisters,
@@ -271,7 +271,7 @@ namespace DALLAVIO
                 0,
                 DataBuffer,
                 OffsetInBuffer,
-                (int)NumberOfRegisters);
+                NumberOfRegisters);
         }
 
 
@@ -411,9 +411,9 @@ namespace DALLAVIO
             RegArray[6] = 0x1130;
             RegArray[7] = 0x1130;
             WriteToAD7147(STAGE11_CONNECTION, 8, RegArray, 0);
-            AD7147Registers[0] = 0x0B2;
+            AD7147Registers[PWR_CONTROL] = 0x0B2;
             // Power control goes out after all stage blocks are written.
-            WriteToAD7147(PWR_CONTROL, 1, AD7147Registers, 0);
+            WriteToAD7147(PWR_CONTROL, 1, AD7147Registers, PWR_CONTROL);
             // Reading the limit status registers clears any pending state before compensation is
             // set up; the values land at shadow indices 8 and 9.
             ReadFromAD7147(
@@ -421,12 +421,12 @@ namespace DALLAVIO
                 2,
                 AD7147Registers,
                 STAGE_LOW_LIMIT_INT);
-            AD7147Registers[2] = 0x3230;
-            AD7147Registers[3] = 0x0819;
-            AD7147Registers[4] = 0x0832;
-            AD7147Registers[5] = 0x0FFF;
-            AD7147Registers[6] = 0x0FFF;
-            AD7147Registers[7] = 0x0000;
+            AD7147Registers[AMB_COMP_CTRL0] = 0x3230;
+            AD7147Registers[AMB_COMP_CTRL1] = 0x0819;
+            AD7147Registers[AMB_COMP_CTRL2] = 0x0832;
+            AD7147Registers[STAGE_LOW_INT_EN] = POWER_UP_INTERRUPT;
+            AD7147Registers[STAGE_HIGH_INT_EN] = POWER_UP_INTERRUPT;
+            AD7147Registers[STAGE_COMPLETE_INT_EN] = 0x0000;
             // Six words from AMB_COMP_CTRL0 cover shadow indices 2 to 7, so registers 0x002 to
             // 0x007 are rewritten together.
             WriteToAD7147(
@@ -436,7 +436,7 @@ namespace DALLAVIO
                 AMB_COMP_CTRL0);
             // Calibration is enabled only after ambient compensation is set; 0x0FFF sets the low
             // 12 bits, one per stage.
-            AD7147Registers[1] = 0x0FFF;
+            AD7147Registers[STAGE_CAL_EN] = 0x0FFF;
             WriteToAD7147(
                 STAGE_CAL_EN,
                 1,
@@ -444,7 +444,7 @@ namespace DALLAVIO
                 STAGE_CAL_EN);
             // Sets bit 14 on top of the value just written, so the other compensation settings are
             // kept; ForceCalibration writes the same bit.
-            AD7147Registers[2] |= 0x4000;
+            AD7147Registers[AMB_COMP_CTRL0] |= 0x4000;
             WriteToAD7147(
                 AMB_COMP_CTRL0,
                 1,
@@ -576,8 +576,8 @@ namespace DALLAVIO
             RegArray[6] = 0x1388;
             RegArray[7] = 0x1388;
             WriteToAD7147(STAGE11_CONNECTION, 8, RegArray, 0);
-            AD7147Registers[0] = 0x02B0;
-            WriteToAD7147(PWR_CONTROL, 1, AD7147Registers, 0);
+            AD7147Registers[PWR_CONTROL] = 0x02B0;
+            WriteToAD7147(PWR_CONTROL, 1, AD7147Registers, PWR_CONTROL);
             // Three words here reach shadow index 10 as well, unlike ConfigAD7147_0 which reads
             // two.
             ReadFromAD7147(
@@ -585,12 +585,12 @@ namespace DALLAVIO
                 3,
                 AD7147Registers,
                 STAGE_LOW_LIMIT_INT);
-            AD7147Registers[2] = 0x3233;
-            AD7147Registers[3] = 0x0819;
-            AD7147Registers[4] = 0x0832;
-            AD7147Registers[5] = 0x0000;
-            AD7147Registers[6] = 0x0000;
-            AD7147Registers[7] = 0x0000;
+            AD7147Registers[AMB_COMP_CTRL0] = 0x3233;
+            AD7147Registers[AMB_COMP_CTRL1] = 0x0819;
+            AD7147Registers[AMB_COMP_CTRL2] = 0x0832;
+            AD7147Registers[STAGE_LOW_INT_EN] = 0x0000;
+            AD7147Registers[STAGE_HIGH_INT_EN] = 0x0000;
+            AD7147Registers[STAGE_COMPLETE_INT_EN] = 0x0000;
             WriteToAD7147(
                 AMB_COMP_CTRL0,
                 6,
@@ -598,7 +598,7 @@ namespace DALLAVIO
                 AMB_COMP_CTRL0);
             // 0x00FF sets only the low 8 bits, one per stage, matching the eight results read by
             // ServiceAD7147Isr.
-            AD7147Registers[1] = 0x00FF;
+            AD7147Registers[STAGE_CAL_EN] = 0x00FF;
             WriteToAD7147(
                 STAGE_CAL_EN,
                 1,
@@ -669,7 +669,7 @@ namespace DALLAVIO
                 1,
                 AD7147Registers,
                 AMB_COMP_CTRL0);
-            AD7147Registers[2] |= 0x4000;
+            AD7147Registers[AMB_COMP_CTRL0] |= 0x4000;
             WriteToAD7147(
                 AMB_COMP_CTRL0,
                 1,
