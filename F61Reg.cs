@@ -16,9 +16,9 @@ namespace DALLAVIO
         const byte CH_NUM = 8;
         static F61Reg()
         {
-            reg_imode = new byte[4] { 0xEC, 0xF1, 0xF6, 0xFB};
-            reg_iready = new byte[4] { 0xED, 0xF2, 0xF7, 0xFC};
-            reg_buf = new byte[4] { 0xEE, 0xF3, 0xF8, 0xFD};
+            reg_imode = new byte[INTERFACE_COUNT] { 0xEC, 0xF1, 0xF6, 0xFB};
+            reg_iready = new byte[INTERFACE_COUNT] { 0xED, 0xF2, 0xF7, 0xFC};
+            reg_buf = new byte[INTERFACE_COUNT] { 0xEE, 0xF3, 0xF8, 0xFD};
 
             // The table is picked once, when the class is first used, so a NEW_DEBUG_MODE change
             // after that has no effect.
@@ -226,7 +226,7 @@ namespace DALLAVIO
 
             float[] noise = new float[numch * 2 + 1];
             //freq
-            noise[0] = (float)data[0];
+            noise[0] = data[0];
             for (var i = 0; i < numch; i++)
             {
                 // The first half holds gain * value * 0.0001, rounded to 2 places.
@@ -241,10 +241,10 @@ namespace DALLAVIO
         public static float[] Read_BalanceCoef()
         {
             byte[] buffer = new byte[16];
-            float[] coef = new float[8];
+            float[] coef = new float[CH_NUM];
             Iic.Rd(0x24, 16, buffer);
 
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < CH_NUM; i++)
             {
                 // Unsigned 16-bit little-endian times 0.001, e.g. 1000 gives 1.0.
                 coef[i] = (buffer[2 * i] + buffer[2 * i + 1] * 256) * 0.001f;
@@ -255,12 +255,12 @@ namespace DALLAVIO
         public static float[] Read_TempCoef()
         {
             byte[] buffer = new byte[20];
-            float[] coef = new float[9];
+            float[] coef = new float[CH_NUM + 1];
             Iic.Rd(0x25, buffer.Length, buffer);
             //基准频率
             coef[0] = (buffer[0] + buffer[1] * 256) * 0.1f;
 
-            for (int i = 1; i < 9; i++)
+            for (int i = 1; i < CH_NUM + 1; i++)
             {
                 // Channel words begin at byte 4, so bytes 2 and 3 are skipped; i = 8 reads bytes
                 // 18 and 19, the end of the 20-byte buffer.
@@ -275,7 +275,7 @@ namespace DALLAVIO
         {
             byte[] buffer = new byte[CH_NUM];
 
-            Iic.Rd(0x06, 8, buffer);
+            Iic.Rd(0x06, CH_NUM, buffer);
 
             return buffer;
         }
