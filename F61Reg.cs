@@ -84,9 +84,7 @@ namespace DALLAVIO
 
             // The reply is read as len bytes and converted to shorts; how odd lengths are handled
             // depends on misc.byte2short.
-            short[] v = misc.byte2short(buffer, len);
-
-            return v;
+            return misc.byte2short(buffer, len);
         }
 
         //分段读取debug数据

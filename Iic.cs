@@ -71,8 +71,7 @@ namespace DALLAVIO
         }
         static int PackIic(int w_len, byte[] w_buf, int r_len, byte[] r_buf)
         {
-            int ret = USBIO_StreamI2C(mIndex, w_len, w_buf, r_len, r_buf);
-            return ret;
+            return USBIO_StreamI2C(mIndex, w_len, w_buf, r_len, r_buf);
         }
         public static void Wake_up_iic_set(bool status)
         {
@@ -163,8 +162,7 @@ namespace DALLAVIO
             w_buf[1] = addr;
             // Frame is device address, register, then data, so the wire length is len + 2.
             Array.Copy(buf, 0, w_buf, 2, len);
-            int ret = PackIic(len + 2, w_buf, 0, w_buf);
-            return ret;
+            return PackIic(len + 2, w_buf, 0, w_buf);
         }
         public static int Wr(UInt16 addr, int len, byte[] buf)
         {
@@ -178,8 +176,7 @@ namespace DALLAVIO
             w_buf[1] = (byte)(addr >> 8);
             w_buf[2] = (byte)(addr & 0xff);
             Array.Copy(buf, 0, w_buf, 3, len);
-            int ret = PackIic(len + 3, w_buf, 0, w_buf);
-            return ret;
+            return PackIic(len + 3, w_buf, 0, w_buf);
         }
         public static int Rd(byte addr, int len, byte[] buf)
         {
@@ -191,8 +188,7 @@ namespace DALLAVIO
             w_buf[0] = dev_addr;
             w_buf[1] = addr;
             // The reply lands in the caller's buffer, which must hold at least len bytes.
-            int ret = PackIic(2, w_buf, len, buf);
-            return ret;
+            return PackIic(2, w_buf, len, buf);
         }
         public static int Rd(UInt16 addr, int len, byte[] buf)
         {
@@ -204,8 +200,7 @@ namespace DALLAVIO
             w_buf[0] = dev_addr;
             w_buf[1] = (byte)(addr>>8);
             w_buf[2] = (byte)(addr&0xff);
-            int ret = PackIic(3, w_buf, len, buf);
-            return ret;
+            return PackIic(3, w_buf, len, buf);
         }
         /// <summary>
         /// Raw transfer; the caller supplies the device address in w_buf[0].
@@ -217,8 +212,7 @@ namespace DALLAVIO
                 return -1;
             }
             Wake_up_iic();
-            int ret = PackIic(w_len, w_buf, r_len, r_buf);
-            return ret;
+            return PackIic(w_len, w_buf, r_len, r_buf);
         }
     }
 }

@@ -160,8 +160,7 @@ namespace DALLAVIO
             w_buf[1] = addr;                //实际寄存器地址
 
             Array.Copy(buf, 0, w_buf, 2, len);
-            int status = PackIic(len + 2, w_buf, 0, w_buf);
-            return status;
+            return PackIic(len + 2, w_buf, 0, w_buf);
         }
 
         /// <summary>
@@ -185,8 +184,7 @@ namespace DALLAVIO
             w_buf[0] = dev_addr;            //iic_addr
             w_buf[1] = addr;                //实际寄存器地址
 
-            int r = PackIic(2, w_buf, len, buf);
-            return r;
+            return PackIic(2, w_buf, len, buf);
         }
         /// <summary>
         /// 调用自定义iic通信上位机函数实现
@@ -206,8 +204,7 @@ namespace DALLAVIO
 
             wake_up_iic();                //绕开握手引脚，唤醒iic
 
-            int r = PackIic(w_len, w_buf, r_len, r_buf);
-            return r;
+            return PackIic(w_len, w_buf, r_len, r_buf);
         }
     }
 }
