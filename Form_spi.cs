@@ -48,18 +48,18 @@ namespace DALLAVIO
             buf_w[0] = FPC102x_REG_HWID;
             IoFunc.Spi_wr(1, buf_w);
             // Values are logged in decimal, not hex.
-            textBox1.Text += "spi_wr: " + Convert.ToString(buf_w[0]) + System.Environment.NewLine;
+            textBox1.Text += "spi_wr: " + Convert.ToString(buf_w[0]) + Environment.NewLine;
             IoFunc.Spi_rd(2, buf_r);
             // Only the first two of the three read bytes are shown.
-            textBox1.Text += "spi_rd: " + Convert.ToString(buf_r[0]) + " " + Convert.ToString(buf_r[1]) + System.Environment.NewLine;
+            textBox1.Text += "spi_rd: " + Convert.ToString(buf_r[0]) + " " + Convert.ToString(buf_r[1]) + Environment.NewLine;
             IoFunc.Io_set(2, 1);
 
             IoFunc.Io_set(2, 0);
             buf_w[0] = FPC102x_READ_INTERRUPT_WITH_CLEAR;
             IoFunc.Spi_wr(1, buf_w);
-            textBox1.Text += "spi_wr: " + Convert.ToString(buf_w[0]) + System.Environment.NewLine;
+            textBox1.Text += "spi_wr: " + Convert.ToString(buf_w[0]) + Environment.NewLine;
             IoFunc.Spi_rd(2, buf_r);
-            textBox1.Text += "spi_rd: " + Convert.ToString(buf_r[0]) + " " + Convert.ToString(buf_r[1]) + System.Environment.NewLine;
+            textBox1.Text += "spi_rd: " + Convert.ToString(buf_r[0]) + " " + Convert.ToString(buf_r[1]) + Environment.NewLine;
             IoFunc.Io_set(2, 1);
         }
     }

@@ -59,7 +59,7 @@ namespace DALLAVIO
 
             try
             {
-                fStream = new FileStream(file, System.IO.FileMode.Open);
+                fStream = new FileStream(file, FileMode.Open);
                 r = new BinaryReader(fStream);
             }
             catch (IOException)

@@ -22,12 +22,12 @@ namespace DALLAVIO
             {
                 using (WebClient myWebClient = new WebClient())
                 using (Stream myStream = myWebClient.OpenRead(url))
-                using (StreamReader sr = new StreamReader(myStream, System.Text.Encoding.GetEncoding("utf-8")))
+                using (StreamReader sr = new StreamReader(myStream, Encoding.GetEncoding("utf-8")))
                 {
                     strHTML = sr.ReadToEnd();
                 }
             }
-            catch (System.Exception)
+            catch (Exception)
             {
             }
             return strHTML;
