@@ -86,13 +86,13 @@ namespace DALLAVIO
             }
             else
             {
+                //检查工作：FW长度为WriteBuflen整数倍。
+                int p = WriteBufLen - tmp.Length % WriteBufLen;
                 // The firmware padded to whole rows must fit the 50K limit.
-                if (tmp.Length + WriteBufLen - tmp.Length % WriteBufLen > FwArray.Length)
+                if (tmp.Length + p > FwArray.Length)
                     return EmErrType.file_formate_err;
                 Array.Copy(tmp, 0, FwArray, 0, tmp.Length);
                 FwLen = tmp.Length;
-                //检查工作：FW长度为WriteBuflen整数倍。
-                int p = WriteBufLen - FwLen % WriteBufLen;
                 for (int i = 0; i < p; i++)
                 {
                     FwArray[FwLen + i] = 0xFF;
